@@ -357,6 +357,8 @@ namespace Ixrodor.Overlay
 					signalDone.Set();
 					FireWiondowUpdated();
 				}
+				else
+					signalDone.Set();	// no flip while a setting rebuilds sync, but the canvas is free again
 			}
 			signalDone.Set();
 		}
