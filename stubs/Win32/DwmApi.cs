@@ -48,9 +48,8 @@ namespace Ixrodor.Win32
 				return HRESULT.DWM_E_COMPOSITIONDISABLED;
 
 			long period = RefreshPeriod();
-			long now = Kernel32.QueryPerformanceCounter();
 			timingInfo.qpcRefreshPeriod = (ulong)period;
-			timingInfo.qpcVBlank = (ulong)(now - now % period);
+			timingInfo.qpcVBlank = (ulong)LatestVBlank(period);
 			timingInfo.rateRefresh.uiNumerator = RefreshRate;
 			timingInfo.rateRefresh.uiDenominator = 1;
 			timingInfo.rateCompose.uiNumerator = RefreshRate;
@@ -67,8 +66,7 @@ namespace Ixrodor.Win32
 				return HRESULT.DWM_E_COMPOSITIONDISABLED;
 
 			long period = RefreshPeriod();
-			long now = Kernel32.QueryPerformanceCounter();
-			long next = now - now % period + period;
+			long next = LatestVBlank(period) + period;
 			while (Kernel32.QueryPerformanceCounter() < next)
 				Thread.Sleep(1);
 			return HRESULT.S_OK;
@@ -77,6 +75,15 @@ namespace Ixrodor.Win32
 		private static long RefreshPeriod()
 		{
 			return Kernel32.PerformanceFrequency / RefreshRate;
+		}
+
+		/// <summary>
+		/// The latest vblank at or before now: vblanks fall on whole periods of the counter.
+		/// </summary>
+		private static long LatestVBlank(long period)
+		{
+			long now = Kernel32.QueryPerformanceCounter();
+			return now - now % period;
 		}
 	}
 }
