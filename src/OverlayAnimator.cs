@@ -35,7 +35,7 @@ namespace Ixrodor.Overlay
 		private DrawContext newcontext;
 		private volatile bool alphaEnabled = true;
 		private volatile bool alphaCapable;
-		private bool vsync;
+		private bool vsync = true;
 		private bool dblbuf;
 		private volatile bool immediately;
 		private int framerate = 60;
@@ -266,9 +266,9 @@ namespace Ixrodor.Overlay
 			if (this.sync != null)
 				return this.sync;
 
-			// The DWM timing path is used only while desktop composition is on. Otherwise the
-			// fixed frame rate and spin slice are used.
-			if (DwmSync.Available && alphaCapable)
+			// The DWM timing path is used only with Vsync on and while desktop composition is on.
+			// Otherwise the fixed frame rate and spin slice are used.
+			if (vsync && DwmSync.Available && alphaCapable)
 				return this.sync = new DwmSync();
 
 			return this.sync = new CycleSync(framerate, spinslice);

@@ -44,8 +44,6 @@ namespace Ixrodor.Overlay
 					long average = sum / count;
 					this.current = (average + min) / 2;
 				}
-				else
-					this.current = duration;
 
 				if (PerformanceUpdated != null)
 					PerformanceUpdated(this);
