@@ -355,7 +355,7 @@ namespace Ixrodor.Overlay
 						this.sync = null;
 
 					signalDone.Set();
-					FireWiondowUpdated();
+					FireWindowUpdated();
 				}
 				else
 					signalDone.Set();	// no flip while a setting rebuilds sync, but the canvas is free again
@@ -375,7 +375,7 @@ namespace Ixrodor.Overlay
 			}
 		}
 
-		private void FireWiondowUpdated()
+		private void FireWindowUpdated()
 		{
 			Action handler = WindowUpdated;
 			if (handler != null)
