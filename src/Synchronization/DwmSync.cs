@@ -68,11 +68,11 @@ namespace Ixrodor.Overlay.Synchronization
 			// Moves far past the last vblank and then steps back by whole periods, which gives the
 			// first vblank-aligned time at or after now. For a period of 100, a vblank at 1000 and
 			// now at 1250, the result is 1300.
-			long nextExecaTime = (long)timingInfo.qpcVBlank + (intervalPerRefresh << 8); // estimated
+			long farVBlankTime = (long)timingInfo.qpcVBlank + (intervalPerRefresh << 8); // estimated
 			
 			// calculate estimated refreshing frames.
-			long frames = (nextExecaTime - now) / intervalPerRefresh;
-			NextCompositionTime   = nextExecaTime - intervalPerRefresh * frames;
+			long frames = (farVBlankTime - now) / intervalPerRefresh;
+			NextCompositionTime   = farVBlankTime - intervalPerRefresh * frames;
 			CurrentFrameInterval  = intervalPerRedraw;
 
 			return true;
