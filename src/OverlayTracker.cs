@@ -238,15 +238,11 @@ namespace Ixrodor.Overlay
 
 						// transform
 						Rectangle rectNew = this.relative.GetAbsoluteRect(attachedRect);
-						int l = rectNew.Left;
-						int r = rectNew.Right;
-						int t = rectNew.Top;
-						int b = rectNew.Bottom;
 
 						// commit
 						this.rectAttached = attachedRect;
 						User32.SetWindowPos(self, User32.HWND_TOPMOST,
-							l, t, r - l, b - t, 0);
+							rectNew.Left, rectNew.Top, rectNew.Width, rectNew.Height, 0);
 					}
 				}
 				catch

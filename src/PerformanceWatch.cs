@@ -30,7 +30,7 @@ namespace Ixrodor.Overlay
 		}
 
 		public long CurrentPerformance { get { return current; } }
-		public double CurrentFrameRate { get { return 1.0 / ((double)current / (double)Kernel32.PerformanceFrequency); } }
+		public double CurrentFrameRate { get { return 1.0 / ((double)current / Kernel32.PerformanceFrequency); } }
 
 		public void Start()
 		{

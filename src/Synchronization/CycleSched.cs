@@ -3,7 +3,6 @@ using System.Drawing;
 using Ixrodor.Gfx;
 using Ixrodor.Win32;
 using Ixrodor.Win32.Dwm;
-using PerformanceWatch = Ixrodor.Overlay.PerformanceWatch;
 
 namespace Ixrodor.Overlay.Synchronization
 {
